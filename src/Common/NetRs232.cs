@@ -103,10 +103,9 @@ namespace PCManualScale.Common
                     // A line is read only when someone is subscribed; with no subscriber the bytes
                     // stay in the driver buffer.
                     string data = port.ReadLine();
-                    // BeginInvoke runs handlers on a thread-pool thread without waiting. It
-                    // supports only one subscriber; with several it throws, and the catch swallows
-                    // that. Frames can reach handlers out of order.
-                    DataReceived.BeginInvoke(this, data, null, null);
+                    // Handlers run on a thread-pool thread without waiting, so frames can reach
+                    // them out of order.
+                    System.Threading.Tasks.Task.Run(() => DataReceived(this, data));
                 }
             }
             catch (Exception)

@@ -66,8 +66,8 @@ namespace PCManualScale.Common
             Stop();
             if (StableTimesReadCompleted != null && stableTimesModel != null)
             {
-                // Invoked asynchronously so the handler never runs inside the timer lock.
-                StableTimesReadCompleted.BeginInvoke(stableTimesModel.StableTimesFlag, null, null);
+                // Queued to the thread pool so the handler never runs inside the timer lock.
+                ThreadPool.QueueUserWorkItem(new WaitCallback(StableTimesReadCompleted), stableTimesModel.StableTimesFlag);
             }
         }
         /// <summary>
