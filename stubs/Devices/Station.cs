@@ -30,10 +30,11 @@ namespace Devices
         }
 
         /// <summary>
-        /// The barcode reader sends the code ended by CR.
+        /// The barcode reader sends the code ended by CR, once the library has its end open.
         /// </summary>
         public void Scan(string code)
         {
+            BarcodePair.Opened.WaitOne(2000);
             BarcodePair.Write(code + "\r");
         }
 

@@ -137,9 +137,10 @@ namespace FatekRS232DeviceService
                     while (DateTime.Now < deadline)
                     {
                         port.ReadTimeout = Math.Max(1, (int)(deadline - DateTime.Now).TotalMilliseconds);
-                        byte b = (byte)port.ReadByte();
+                        int b = port.ReadByte();
+                        if (b < 0) break;
                         if (reply.Count == 0 && b != STX) continue;
-                        reply.Add(b);
+                        reply.Add((byte)b);
                         if (b == ETX) break;
                     }
                     byte[] bytes = reply.ToArray();
