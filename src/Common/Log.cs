@@ -87,10 +87,11 @@ namespace PCManualScale.Common
                         Path += @"Readme\Handshake\";
                         break;
                 }
-                // The month and day are read by separate DateTime.Now calls, so a write right at
-                // midnight can land in a mismatched folder and file.
-                Path += System.DateTime.Now.ToString("yyyyMM") + @"\";
-                string FileName = System.DateTime.Now.ToString("yyyy-MM-dd") + ".log";
+                // The month and day come from one DateTime.Now reading, so a write right at
+                // midnight lands in the folder of its own day.
+                DateTime nowTime = System.DateTime.Now;
+                Path += nowTime.ToString("yyyyMM") + @"\";
+                string FileName = nowTime.ToString("yyyy-MM-dd") + ".log";
                 FilesOperation fs = new FilesOperation();
                 fs.SaveFile(Path, FileName, LogStr);
             }
@@ -124,10 +125,11 @@ namespace PCManualScale.Common
                         Path += @"Readme\Handshake\";
                         break;
                 }
-                Path += System.DateTime.Now.ToString("yyyyMM") + @"\";
+                DateTime nowTime = System.DateTime.Now;
+                Path += nowTime.ToString("yyyyMM") + @"\";
                 // The caller's name prefixes the date, e.g. "Scale_2024-03-05.log", so several
                 // logs share one monthly folder.
-                string FileName = LogFileName + "_" + System.DateTime.Now.ToString("yyyy-MM-dd") + ".log";
+                string FileName = LogFileName + "_" + nowTime.ToString("yyyy-MM-dd") + ".log";
                 FilesOperation fs = new FilesOperation();
                 fs.SaveFile(Path, FileName, LogStr);
             }
@@ -138,8 +140,7 @@ namespace PCManualScale.Common
 
         /// <summary>
         /// With LogFilePath "A" and System the folder is "&lt;base&gt;\Log\System\A\yyyyMM\". This
-        /// overload adds its own leading backslash and has no Handshake case, so Handshake writes
-        /// straight under the month folder.
+        /// overload adds its own leading backslash; Handshake goes under Readme, as in the others.
         /// </summary>
         private void WriteLog(string LogStr, LogType logType, string LogFileName,string LogFilePath=null)
         {
@@ -158,9 +159,13 @@ namespace PCManualScale.Common
                     case LogType.SqlError:
                         Path += @"\Log\SqlError\" + (LogFilePath == null ? "" : LogFilePath + @"\");
                         break;
+                    case LogType.Handshake:
+                        Path += @"\Readme\Handshake\" + (LogFilePath == null ? "" : LogFilePath + @"\");
+                        break;
                 }
-                Path += System.DateTime.Now.ToString("yyyyMM") + @"\";
-                string FileName = LogFileName + "_" + System.DateTime.Now.ToString("yyyy-MM-dd") + ".log";
+                DateTime nowTime = System.DateTime.Now;
+                Path += nowTime.ToString("yyyyMM") + @"\";
+                string FileName = LogFileName + "_" + nowTime.ToString("yyyy-MM-dd") + ".log";
                 FilesOperation fs = new FilesOperation();
                 fs.SaveFile(Path, FileName, LogStr);
             }
@@ -343,8 +348,8 @@ namespace PCManualScale.Common
             try
             {
                 bool re = false;
-                // The lock belongs to this FilesOperation, and Log creates a new one for every
-                // write, so concurrent writes to the same file are not serialised by it.
+                // The lock is static, so it holds across the new FilesOperation that Log creates
+                // for every write, and concurrent writes to the same file are serialised by it.
                 lock (lockHelper)
                 {
                     try
@@ -359,12 +364,13 @@ namespace PCManualScale.Common
                                 sr.Write(content);
                             }
                         }
+                        re = true;
                     }
                     catch
                     {
                     }
                 }
-                // re is never set, so callers always get false whether the write succeeded or not.
+                // re is set only once the content is written, so a failed write returns false.
                 return re;
             }
             catch (Exception e)
@@ -404,7 +410,7 @@ namespace PCManualScale.Common
         /// <summary>
         /// 同步設備對象
         /// </summary>
-        private object lockHelper = new object();
+        private static object lockHelper = new object();
     }
 
     /// <summary>

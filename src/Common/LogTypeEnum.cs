@@ -26,7 +26,7 @@ namespace PCManualScale.Common
         /// 条码扫描日志
         /// </summary>
         [Description("PCManualScaleBarcodeLog")]
-        PCManualScaleBarcodeLog = 1,
+        PCManualScaleBarcodeLog,
     }
 
 }

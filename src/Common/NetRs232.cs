@@ -29,8 +29,9 @@ namespace PCManualScale.Common
                 ComDevice.NewLine = "\r";//读取一行换行符
                 ComDevice.DataReceived += new SerialDataReceivedEventHandler(Com_DataReceived);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Log.GetIns().WriteErrorLog(ex, Log.LogType.Error, TypeHelper.GetIns().GetDescription(LogTypeEnum.PCManualScaleBarcodeLog));
             }
         }
         /// <summary>

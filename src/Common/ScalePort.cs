@@ -12,9 +12,9 @@ namespace PCManualScale.Common
     public class ScalePort
     {
         /// <summary>
-        /// This is null if the constructor's try block fails. After that, IsOpen, Open and SendData
-        /// all run into the null port. SendData and Open turn the exception into a false return,
-        /// while IsOpen throws.
+        /// This is null if the constructor's try block fails, and the cause is logged. After that,
+        /// IsOpen, Open and SendData all run into the null port. SendData and Open turn the
+        /// exception into a false return, while IsOpen throws.
         /// </summary>
         SerialPort ComDevice;
 
@@ -113,7 +113,7 @@ namespace PCManualScale.Common
             }
             catch (Exception ex)
             {
-                
+                Log.GetIns().WriteErrorLog(ex, Log.LogType.Error, TypeHelper.GetIns().GetDescription(LogTypeEnum.PlatformScaleLog));
             }
         }
 
@@ -177,9 +177,6 @@ namespace PCManualScale.Common
                                 result[i] = (byte)Convert.ToInt32(strs[i], 16);
                             }
                             ComDevice.Write(result, 0, result.Length);
-                            // The bytes are written first, and then the original text is written
-                            // as well.
-                            ComDevice.Write(data);
                         }
                         else
                         {

@@ -177,19 +177,26 @@ namespace PCManualScale.CustomIOTemplate
                 System.Threading.Tasks.Task task = new System.Threading.Tasks.Task(() =>
                 {
                     // The task loops forever at 300 ms and exits only with the process; an
-                    // exception inside it ends the loop without being logged here.
+                    // exception inside a pass is logged and the next pass goes on.
                     while (true)
                     {
-                        // A change is noticed only while PLCState is true; changes made while
-                        // disconnected are written once the connection returns.
-                        isLightSignalChange = !oLightSignalArr.SequenceEqual(sLightSignalArr);  //串列比對(一樣 返回True;反之False)
-                        if (PLCState && isLightSignalChange)   //當連線狀態為true && 燈號狀態改變
+                        try
                         {
-                            WriteWeighingLightSignal();
-                            // sLightSignalArr is re-read after the write, so a change made during
-                            // WriteWeighingLightSignal can be recorded as already sent and
-                            // skipped.
-                            oLightSignalArr = sLightSignalArr;
+                            // A change is noticed only while PLCState is true; changes made while
+                            // disconnected are written once the connection returns.
+                            string[] writeLightSignalArr = sLightSignalArr;
+                            isLightSignalChange = !oLightSignalArr.SequenceEqual(writeLightSignalArr);  //串列比對(一樣 返回True;反之False)
+                            if (PLCState && isLightSignalChange)   //當連線狀態為true && 燈號狀態改變
+                            {
+                                WriteWeighingLightSignal();
+                                // The pattern taken before the write is recorded as sent, so a
+                                // change made during WriteWeighingLightSignal is written next pass.
+                                oLightSignalArr = writeLightSignalArr;
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            Log.GetIns().WriteErrorLog(ex, Log.LogType.Error, TypeHelper.GetIns().GetDescription<LogTypeEnum>(LogTypeEnum.IOManualScaleLog));
                         }
                         System.Threading.Thread.Sleep(300);
                     }

@@ -61,10 +61,9 @@ namespace PCManualScale.CustomIOTemplate
                 netServer.DataBits = systemSetting.PLCSerialPort.DataBits;
                 netServer.StopBits = systemSetting.PLCSerialPort.StopBits;
 
-                // int.TryParse writes 0 on failure, so a non-numeric StationNo gives station 0,
-                // not 1.
+                // int.TryParse writes 0 on failure, so a non-numeric StationNo falls back to 1.
                 int StationNo = 1;
-                int.TryParse(deviceService.StationNo, out StationNo);
+                if (!int.TryParse(deviceService.StationNo, out StationNo)) StationNo = 1;
                 netServer.StationNo = StationNo;
 
                 fatekRS232Protocol = new FatekRS232Protocol();
@@ -234,8 +233,8 @@ namespace PCManualScale.CustomIOTemplate
                     arrLog.Add(string.Format("写入称量状态指示灯-{0}", string.Join(",", sLightSignalArr).ToString()));
                     Log.GetIns().WriteReadmeLog(arrLog, Log.LogType.Handshake, TypeHelper.GetIns().GetDescription(LogTypeEnum.IOManualScaleLog));
 
-                    // Polling is suspended here and resumes only when a write succeeds or a read
-                    // reply arrives.
+                    // Polling is suspended here and resumes when a write succeeds, a read reply
+                    // arrives or the write throws.
                     isRealTimeComplete = false;
 
                     // The flag is cleared before sending, so the wait below can see the completion
@@ -298,6 +297,7 @@ namespace PCManualScale.CustomIOTemplate
             }
             catch (Exception ex)
             {
+                isRealTimeComplete = true;
                 Log.GetIns().WriteErrorLog(ex, Log.LogType.Error, TypeHelper.GetIns().GetDescription(LogTypeEnum.IOManualScaleLog));
             }
         }

@@ -127,8 +127,8 @@ namespace PCManualScale.CustomScale
                     ERealState(true);
 
 
-                // Every reading overwrites RealWeight, even one that parses to 0, so an
-                // unparseable frame shows as zero weight.
+                // Every reading overwrites RealWeight. A line that is no weight gives back the last
+                // RealWeight, so a garbled frame does not show as zero weight.
                 RealWeight = GetScaleWeightData(data);
                 if (ERealWeight != null)
                     ERealWeight(RealWeight);
@@ -496,11 +496,11 @@ namespace PCManualScale.CustomScale
         }
         protected override decimal GetScaleWeightData(string data)
         {
-            decimal n = 0;
+            decimal n = RealWeight;
             try
             {
                 // Only 11-character lines are accepted, and the weight is read from characters 2
-                // through 8. Any other length or an unparseable field gives 0.
+                // through 8. Any other length or an unparseable field keeps the last weight.
                 if (data.Length == 11)
                 {
                     decimal Weight = 0;

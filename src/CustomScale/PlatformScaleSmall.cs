@@ -25,21 +25,21 @@ namespace PCManualScale.CustomScale
 
 
         /// <summary>
-        /// Returns 0 for blank input, input with no sign or unit marker, or unparsable input. A
-        /// leading minus negates the result; "+" only marks positive. The text after the last space
-        /// is taken as the unit.
+        /// Returns the last weight for blank input, input with no sign or unit marker, or unparsable
+        /// input. A leading minus negates the result; "+" only marks positive. The text after the
+        /// last space is taken as the unit.
         /// </summary>
         protected override decimal GetScaleWeightData(string data)
         {
-            decimal porwer_outData = 0;
+            decimal porwer_outData = RealWeight;
             try
             {
                 bool flag = true;
                 data = data.Trim();
                 if (string.IsNullOrWhiteSpace(data))
-                    return 0;
+                    return RealWeight;
                 if (!(data.Contains("-") || data.Contains("+") || data.Contains("kg") || data.Contains("lb")))
-                    return 0;
+                    return RealWeight;
 
                 // Everything up to and including the first "-" is dropped, so "-  12.5 kg" becomes
                 // "  12.5 kg" and the final value is -12.5.
@@ -51,9 +51,8 @@ namespace PCManualScale.CustomScale
 
                 if (data.Contains("+") && data.IndexOf("+") < data.Length)
                     data = data.Substring(data.IndexOf("+") + 1);
-                // The trimmed string is discarded, so leading spaces stay; decimal.TryParse still
-                // accepts them.
-                data.Trim();
+                // Leading spaces go, so the last space is the one before the unit.
+                data = data.Trim();
 
                 // The unit is only updated when text follows the last space, so a reading with no
                 // unit keeps the previous ScaleUnit.
@@ -63,7 +62,7 @@ namespace PCManualScale.CustomScale
                     data = data.Substring(0, data.LastIndexOf(" "));
 
                 if (!decimal.TryParse(data, out porwer_outData))
-                    return 0;
+                    return RealWeight;
 
                 porwer_outData = flag ? porwer_outData : 0 - porwer_outData;
             }

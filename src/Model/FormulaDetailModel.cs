@@ -210,11 +210,11 @@ namespace PCManualScale.Model
         /// <param name="propertyName"></param>
         private void OnPropertyChanged(string propertyName)
         {
-            // The field is read twice, once for the check and once for the call. If the last
-            // handler is removed between the two reads, the call sees null.
-            if (m_PropertyChanged != null)
+            // The field is read once, so a handler removed after the check is still called.
+            PropertyChangedEventHandler handler = m_PropertyChanged;
+            if (handler != null)
             {
-                m_PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
+                handler(this, new PropertyChangedEventArgs(propertyName));
             }
         }
 

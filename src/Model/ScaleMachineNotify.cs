@@ -102,10 +102,11 @@ namespace PCManualScale.Model
         //数据改变事件通知UI
         private void OnPropertyChanged(string propertyName)
         {
-            // If a handler is removed between the null check and the call, this can throw.
-            if (m_PropertyChanged != null)
+            // The field is read once, so a handler removed after the check is still called.
+            PropertyChangedEventHandler handler = m_PropertyChanged;
+            if (handler != null)
             {
-                m_PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
+                handler(this, new PropertyChangedEventArgs(propertyName));
 
             }
         }

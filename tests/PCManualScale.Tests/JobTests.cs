@@ -72,6 +72,15 @@ namespace PCManualScale.Tests
                 rig.WaitFor("EWorkOrderEnd");
                 rig.WaitFor("EWeighingLight AllLightOFF");
                 Assert.False(rig.Station.Plc.Point("Y0000") || rig.Station.Plc.Point("Y0001") || rig.Station.Plc.Point("Y0002"));
+
+                // A light changed while the last one is being written is written after it.
+                rig.Template.EWeighingLight += light =>
+                {
+                    if (light == WeighingLightSignalEnum.YellowLight) rig.Template.ioScale.ChangeWeighingLightSignal(WeighingLightSignalEnum.GreenLight);
+                };
+                rig.Template.ioScale.ChangeWeighingLightSignal(WeighingLightSignalEnum.YellowLight);
+                rig.WaitFor("EWeighingLight GreenLight");
+                Assert.True(rig.Station.Plc.Point("Y0001") && !rig.Station.Plc.Point("Y0002"));
             }
         }
 

@@ -28,6 +28,9 @@ namespace PCManualScale.Tests
             string error = File.ReadAllText(AppDomain.CurrentDomain.BaseDirectory + @"Log\Error\" + tail);
             Assert.Contains("Error Msg：scale lost", error);
             Assert.Contains("Ect：Error", error);
+
+            Assert.Equal("PCManualScaleLog", TypeHelper.GetIns().GetDescription(LogTypeEnum.PCManualScaleLog));
+            Assert.Equal("PCManualScaleBarcodeLog", TypeHelper.GetIns().GetDescription(LogTypeEnum.PCManualScaleBarcodeLog));
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
+using System.IO.Ports;
 using System.Linq;
 using System.Threading;
 using Devices;
@@ -33,6 +34,7 @@ namespace PCManualScale.Tests
             Directory.CreateDirectory(dir);
             using (SerialPair small = new SerialPair(Path.Combine(dir, "small")))
             using (SerialPair big = new SerialPair(Path.Combine(dir, "big")))
+            using (SerialPair hex = new SerialPair(Path.Combine(dir, "hex")))
             {
                 BlockingCollection<decimal> smallWeights = new BlockingCollection<decimal>();
                 PlatformScaleSmall smallScale = new PlatformScaleSmall(new SerialPortModel { PortName = small.LibraryEnd });
@@ -41,19 +43,42 @@ namespace PCManualScale.Tests
                 small.Write("-    0.20 kg\r\n");
                 Expect(smallWeights, -0.20m);
                 small.Write("    12.50\r\n");
-                Expect(smallWeights, 0);
+                Expect(smallWeights, -0.20m);
                 small.Write("+    2.00 lb\r\n");
                 Expect(smallWeights, 2.00m);
+                small.Write("+    3.50\r\n");
+                Expect(smallWeights, 3.50m);
 
                 string line = "WT+050.00kg";
-                big.StartReading(b => { if (b == 'R') big.Write(line + "\r\n"); });
+                int garbled = 0;
+                big.StartReading(b =>
+                {
+                    if (b != 'R') return;
+                    big.Write(line + "\r\n");
+                    if (line.Length != 11) garbled++;
+                });
                 BlockingCollection<decimal> bigWeights = new BlockingCollection<decimal>();
                 PlatformScaleBig bigScale = new PlatformScaleBig(new SerialPortModel { PortName = big.LibraryEnd });
                 bigScale.platformScaleModel = new PlatformScaleModel();
                 bigScale.ERealWeight += bigWeights.Add;
                 Expect(bigWeights, 50.00m);
                 line = "WT+050.00kg0";
-                Expect(bigWeights, 0);
+                SpinWait.SpinUntil(() => garbled >= 2, 5000);
+                Thread.Sleep(200);
+                Assert.DoesNotContain(0m, bigWeights.ToArray());
+
+                BlockingCollection<byte> sent = new BlockingCollection<byte>();
+                hex.StartReading(sent.Add);
+                ScalePort port = new ScalePort(hex.LibraryEnd, 9600, Parity.None, 8, StopBits.One);
+                port.Open();
+                hex.Opened.WaitOne(5000);
+                Assert.True(port.SendData("52 0D"));
+                byte first, second, more;
+                Assert.True(sent.TryTake(out first, 2000));
+                Assert.True(sent.TryTake(out second, 2000));
+                Assert.Equal(new byte[] { 0x52, 0x0D }, new[] { first, second });
+                Assert.False(sent.TryTake(out more, 300));
+                port.Close();
             }
         }
 
@@ -125,6 +150,26 @@ namespace PCManualScale.Tests
                 Thread.Sleep(500);
                 Assert.Equal(0, rig.Count("EWeightUpLoadCompleted"));
                 Assert.Equal(MaterialMeasuringEnum.Measuring, rig.Material("M-001").MaterialMeteringState);
+            }
+        }
+
+        [Fact]
+        public void FatekPollingGoesOnAfterALightWriteFails()
+        {
+            using (Rig rig = new Rig("settings.json", s =>
+            {
+                s.SystemSetting.ScanBarcodeCheck.BarcodeCheck = false;
+                s.WeighingParam.WeightStableTimes = 0;
+                s.DeviceService.listGroups.First(g => g.Name == "WeighingLight").listDevices[0].Title = "Light";
+            }))
+            {
+                rig.WaitFor("EPLCRealState True");
+                rig.Template.OnS_WorkOrderStart();
+                rig.WaitFor("EZeroingCompleted True");
+                rig.Load = 50;
+                rig.WaitFor("EWeightInRange");
+                rig.Station.Confirm();
+                Assert.Equal("EWeightUpLoadCompleted 50.00", rig.WaitFor("EWeightUpLoadCompleted"));
             }
         }
 
