@@ -103,10 +103,10 @@ namespace PCManualScale.Tests
 
                 rig.Station.Confirm();
                 Assert.Equal("EWeightUpLoadCompleted 50.00", rig.WaitFor("EWeightUpLoadCompleted"));
-                Assert.Equal(50, rig.Material("M-001").ActualValue);
                 rig.WaitFor("device scale: Z at 50");
                 rig.WaitFor("device scale: T at 50");
                 rig.WaitFor("EWeighingStart M-002");
+                Assert.Equal(50, rig.Material("M-001").ActualValue);
             }
         }
 
