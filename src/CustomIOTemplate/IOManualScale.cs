@@ -18,7 +18,7 @@ namespace PCManualScale.CustomIOTemplate
         private Group gRealTimeValue;
         private Group gWeighingLight;
         private ModbusProtocol RModbusProtocol;
-        private Dountdown DountdownWriteLight;
+        private Countdown CountdownWriteLight;
         private Device dRealTimeSignal;
         private bool IOLineState = false;
         /// <summary>
@@ -61,8 +61,8 @@ namespace PCManualScale.CustomIOTemplate
 
                 // This 500 ms countdown's elapsed handler retries the light write unless
                 // isLightSignalChange is set.
-                DountdownWriteLight = new Dountdown(500);
-                DountdownWriteLight.TimeElapsedComplete += new Dountdown.DountdownEventArgs(DountdownWriteLight_TimeElapsedComplete);
+                CountdownWriteLight = new Countdown(500);
+                CountdownWriteLight.TimeElapsedComplete += new Countdown.CountdownEventArgs(CountdownWriteLight_TimeElapsedComplete);
             }
             catch (Exception ex)
             {
@@ -300,7 +300,7 @@ namespace PCManualScale.CustomIOTemplate
 
                 // The countdown is stopped so its timeout handler cannot retry a write that is
                 // already confirmed.
-                DountdownWriteLight.Stop();
+                CountdownWriteLight.Stop();
                 WriteWeighingLightSignalEnd();
             }
             catch (Exception ex)
@@ -315,7 +315,7 @@ namespace PCManualScale.CustomIOTemplate
         /// <summary>
         /// 写信号灯超时计时器委托
         /// </summary>
-        private void DountdownWriteLight_TimeElapsedComplete(object[] ActionEventArgs)
+        private void CountdownWriteLight_TimeElapsedComplete(object[] ActionEventArgs)
         {
             try
             {
@@ -323,7 +323,7 @@ namespace PCManualScale.CustomIOTemplate
                 // retried only when isLightSignalChange is false.
                 isWriteLightSignalEnd = true;
 
-                DountdownWriteLight.Stop();
+                CountdownWriteLight.Stop();
 
                 arrLog.Clear();
                 arrLog.Add(string.Format("写入称量状态指示灯-{0} 超时", string.Join(",", sLightSignalArr).ToString()));

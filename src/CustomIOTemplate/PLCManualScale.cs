@@ -19,7 +19,7 @@ namespace PCManualScale.CustomIOTemplate
         private Group gWeighingLight;
         private NetServer netServer;
         private FatekRS232Protocol fatekRS232Protocol;
-        private Dountdown DountdownWriteLight;
+        private Countdown CountdownWriteLight;
         private bool PLCLineState = false;
         private bool isRealTimeComplete = true;
         /// <summary>
@@ -71,8 +71,8 @@ namespace PCManualScale.CustomIOTemplate
                 fatekRS232Protocol.WriteSeriesDataComplete += new FatekRS232DeviceService.NetWork.ReceiveEvent.PLCRespondHandler(fatekRS232Protocol_WriteSeriesDataComplete);
 
                 // The serial variant allows 3000 ms before the countdown's timeout handler fires.
-                DountdownWriteLight = new Dountdown(3000);
-                DountdownWriteLight.TimeElapsedComplete += new Dountdown.DountdownEventArgs(DountdownWriteLight_TimeElapsedComplete);
+                CountdownWriteLight = new Countdown(3000);
+                CountdownWriteLight.TimeElapsedComplete += new Countdown.CountdownEventArgs(CountdownWriteLight_TimeElapsedComplete);
             }
             catch (Exception ex)
             {
@@ -327,7 +327,7 @@ namespace PCManualScale.CustomIOTemplate
 
                     // The countdown is stopped so its timeout handler cannot retry a write that is
                     // already confirmed.
-                    DountdownWriteLight.Stop();
+                    CountdownWriteLight.Stop();
                     WriteWeighingLightSignalEnd();
                 }
                 else
@@ -353,7 +353,7 @@ namespace PCManualScale.CustomIOTemplate
         /// <summary>
         /// 写信号灯超时计时器委托
         /// </summary>
-        private void DountdownWriteLight_TimeElapsedComplete(object[] ActionEventArgs)
+        private void CountdownWriteLight_TimeElapsedComplete(object[] ActionEventArgs)
         {
             try
             {
@@ -361,7 +361,7 @@ namespace PCManualScale.CustomIOTemplate
                 // retried only when isLightSignalChange is false.
                 isWriteLightSignalEnd = true;
 
-                DountdownWriteLight.Stop();
+                CountdownWriteLight.Stop();
 
                 arrLog.Clear();
                 arrLog.Add(string.Format("写入称量状态指示灯-{0} 超时", string.Join(",", sLightSignalArr).ToString()));

@@ -6,14 +6,14 @@ namespace PCManualScale.Common
     /// One-shot countdown: the timer is closed on the first Elapsed, so TimeElapsedComplete fires
     /// at most once per Start.
     /// </summary>
-    public class Dountdown
+    public class Countdown
     {
       
-        public delegate void DountdownEventArgs(object[] ActionEventArgs);
+        public delegate void CountdownEventArgs(object[] ActionEventArgs);
 
         private Timer timersTimer;
 
-        public event DountdownEventArgs TimeElapsedComplete;
+        public event CountdownEventArgs TimeElapsedComplete;
 
         object[] ActionEventArgs = null;
 
@@ -21,7 +21,7 @@ namespace PCManualScale.Common
         /// Times is the interval in milliseconds and must be greater than zero, or setting Interval
         /// throws.
         /// </summary>
-        public Dountdown(int Times)
+        public Countdown(int Times)
         {
             timersTimer = new Timer();
             timersTimer.Enabled = false;
