@@ -415,8 +415,7 @@ namespace PCManualScale.CustomScale
         {
             // The base class can't parse frames and always yields 0; subclasses override this per
             // protocol.
-            decimal n = 0;
-            return n;
+            return 0;
         }
         /// <summary>
         /// 按下去皮按钮时

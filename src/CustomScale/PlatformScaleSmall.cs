@@ -31,10 +31,10 @@ namespace PCManualScale.CustomScale
         /// </summary>
         protected override decimal GetScaleWeightData(string data)
         {
-            decimal porwer_outData = RealWeight;
+            decimal weight = RealWeight;
             try
             {
-                bool flag = true;
+                bool isPositive = true;
                 data = data.Trim();
                 if (string.IsNullOrWhiteSpace(data))
                     return RealWeight;
@@ -45,7 +45,7 @@ namespace PCManualScale.CustomScale
                 // "  12.5 kg" and the final value is -12.5.
                 if (data.Contains("-"))
                 {
-                    flag = false;
+                    isPositive = false;
                     data = data.Substring(data.IndexOf("-") + 1);
                 }
 
@@ -61,16 +61,16 @@ namespace PCManualScale.CustomScale
                 if (data.LastIndexOf(" ") > 0)
                     data = data.Substring(0, data.LastIndexOf(" "));
 
-                if (!decimal.TryParse(data, out porwer_outData))
+                if (!decimal.TryParse(data, out weight))
                     return RealWeight;
 
-                porwer_outData = flag ? porwer_outData : 0 - porwer_outData;
+                weight = isPositive ? weight : 0 - weight;
             }
             catch (Exception ex)
             {
                 Log.GetIns().WriteErrorLog(ex, Log.LogType.Error, TypeHelper.GetIns().GetDescription(LogTypeEnum.PlatformScaleLog));
             }
-            return porwer_outData;
+            return weight;
         }
     }
 }
