@@ -179,7 +179,7 @@ namespace PCManualScale.CustomIOTemplate
                                 case "WeightConfirm":
                                     // Only the text "1" means confirmed. Any other value,
                                     // including an empty string, reads as false.
-                                    WeightConformValue = pointValue[address] == "1" ? true : false;
+                                    WeightConfirmValue = pointValue[address] == "1" ? true : false;
                                     break;
                             }
                         }

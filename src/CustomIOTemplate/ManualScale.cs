@@ -83,7 +83,7 @@ namespace PCManualScale.CustomIOTemplate
         /// <summary>
         /// 確認重量提交狀態
         /// </summary>
-        private bool _WeightConformValue = false;
+        private bool _WeightConfirmValue = false;
 
         /// <summary>
         /// 建構初始化
@@ -131,17 +131,17 @@ namespace PCManualScale.CustomIOTemplate
             }
         }
 
-        protected bool WeightConformValue
+        protected bool WeightConfirmValue
         {
             get
             {
-                return _WeightConformValue;
+                return _WeightConfirmValue;
             }
             set
             {
                 // EWeightConfirm is raised on every true assignment, even when the value was
                 // already true.
-                _WeightConformValue = value;
+                _WeightConfirmValue = value;
                 if (value)
                 {
                     if (EWeightConfirm != null) EWeightConfirm();

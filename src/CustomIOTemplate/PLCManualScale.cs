@@ -199,7 +199,7 @@ namespace PCManualScale.CustomIOTemplate
                                 case "WeightConfirm":
                                     // Only the text "1" means confirmed. Any other value reads as
                                     // false.
-                                    WeightConformValue = pointValue[address] == "1" ? true : false;
+                                    WeightConfirmValue = pointValue[address] == "1" ? true : false;
                                     break;
                             }
                         }

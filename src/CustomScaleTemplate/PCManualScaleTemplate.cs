@@ -718,7 +718,7 @@ namespace PCManualScale.CustomScaleTemplate
                         CurrentWorkOrder.CurrentBatch, fdm.MaterialNo, weight));
                     Log.GetIns().WriteReadmeLog(arrLog, Log.LogType.Handshake, TypeHelper.GetIns().GetDescription(LogTypeEnum.PCManualScaleLog));
 
-                    WeightingLightOff();
+                    WeighingLightOff();
 
                     //*完成，继续下一个原料
                     ScanBarcodeCheckRun();
@@ -1083,7 +1083,7 @@ namespace PCManualScale.CustomScaleTemplate
                 platformScale.ScaleMetering = false;
                 platformScale.IsZeroing = false;
                 platformScale.WeighStableTimes.Stop();//*重量稳定状态上传控制
-                WeightingLightOff();//*关灯
+                WeighingLightOff();//*关灯
             }
             catch (Exception ex)
             {
@@ -1097,7 +1097,7 @@ namespace PCManualScale.CustomScaleTemplate
         /// <summary>
         /// 称量稳态完成后关灯
         /// </summary>
-        private void WeightingLightOff()
+        private void WeighingLightOff()
         {
             try
             {
