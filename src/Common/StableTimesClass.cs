@@ -34,8 +34,7 @@ namespace PCManualScale.Common
             {
                 if (stableTimesModel != null)
                 {
-                    TimeSpan ts2 = System.DateTime.Now - startTime;
-                    stableTimesModel.ConsumingTimes = (int)ts2.TotalMilliseconds;
+                    stableTimesModel.ConsumingTimes = (int)(System.DateTime.Now - startTime).TotalMilliseconds;
                     if (IsStart)
                     {
                         // Any unstable poll restarts the clock, so completion needs an unbroken
